@@ -1,11 +1,9 @@
 using Microsoft.MediaCenter.Hosting;  // Required for AddIn hosting
 using Microsoft.MediaCenter;           // Required for MediaCenter-specific classes
 using DirectShowLib;
-using DirectShowLib.BDA;
 using Microsoft.Win32;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using DirectShowLib.SBE;
 
 namespace AVControl
 {
