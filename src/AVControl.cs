@@ -287,7 +287,7 @@ namespace AVControl
                 try
                 {
                     int cAL = currentAliasLine + value;
-                    int indexLimit = (int)inputLines.SPDIF;
+                    int indexLimit = (int)inputLines.CD;
                     if (cAL < 0)
                     {
                         cAL = indexLimit;
