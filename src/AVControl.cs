@@ -1523,7 +1523,6 @@ namespace AVControl
 
                     /* Find the Tuner for the device */
                     hr = captureGraphBuilder.FindInterface(null, null, theVideoInputDevice, typeof(IAMTVTuner).GUID, out o);
-                    DsError.ThrowExceptionForHR(hr);
 
                     if (hr >= 0)
                     {
@@ -1531,16 +1530,16 @@ namespace AVControl
                         o = null;
 
                         hr = captureGraphBuilder.FindInterface(null, null, theVideoInputDevice, typeof(IAMCrossbar).GUID, out o);
-                        DsError.ThrowExceptionForHR(hr);
 
                         if (hr == 0)
                         {
                             xbar = (IAMCrossbar)o;
                             o = null;
+                            break;
                         }
                     }
                 }
-            }      //Loop If Found
+            }      //Loop until found
 
             if (xbar != null)
             {

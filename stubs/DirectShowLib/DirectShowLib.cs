@@ -1,9 +1,10 @@
-// Stand-in for DirectShow (Windows COM, through DirectShowLib) and one analog TV capture card with a tuner
-// and a crossbar: only the members that AVControl calls. The card's filter is a real COM object
+// Stand-in for DirectShow (Windows COM, through DirectShowLib), one analog TV capture card with a tuner
+// and a crossbar, and a webcam enumerated after it, with neither: only the members that AVControl calls. Each device's filter is a real COM object
 // (CaptureFilter.c); the graphs, the tuner and the crossbar are managed objects. The card keeps its
 // routing for the life of the process, as a device does, and writes each Route to standard output.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace DirectShowLib
@@ -69,13 +70,15 @@ namespace DirectShowLib
 
     public class DsDevice
     {
-        private static readonly DsDevice Card = new DsDevice(@"\\?\pci#ven_0000&dev_0000#tvcard", "Analog TV Capture Card");
+        private static readonly DsDevice[] VideoInputDevices = {
+            new DsDevice(@"\\?\pci#ven_0000&dev_0000#tvcard", "Analog TV Capture Card", true),
+            new DsDevice(@"\\?\usb#vid_0000&pid_0000#webcam", "USB Video Camera", false) };
 
-        private DsDevice(string devicePath, string name)
+        private DsDevice(string devicePath, string name, bool card)
         {
             DevicePath = devicePath;
             Name = name;
-            Mon = new Moniker();
+            Mon = new Moniker(card);
         }
 
         public string DevicePath { get; private set; }
@@ -84,14 +87,23 @@ namespace DirectShowLib
 
         public static DsDevice[] GetDevicesOfCat(Guid category)
         {
-            return category == FilterCategory.VideoInputDevice ? new[] { Card } : new DsDevice[0];
+            return category == FilterCategory.VideoInputDevice ? VideoInputDevices : new DsDevice[0];
         }
     }
 
     public class Moniker
     {
+        // The moniker that bound each filter: only the card's filters have the tuner and the crossbar.
+        internal static readonly ConditionalWeakTable<object, Moniker> Bound = new ConditionalWeakTable<object, Moniker>();
+        internal readonly bool Card;
+
         [DllImport("CaptureFilter")]
         private static extern IntPtr CreateFilter(ref Guid iid);
+
+        internal Moniker(bool card)
+        {
+            Card = card;
+        }
 
         // Hands back a new filter of the card, answering riidResult.
         public void BindToObject(object pbc, object pmkToLeft, ref Guid riidResult, out object ppvResult)
@@ -99,6 +111,8 @@ namespace DirectShowLib
             IntPtr filter = CreateFilter(ref riidResult);
             ppvResult = Marshal.GetObjectForIUnknown(filter);
             Marshal.Release(filter);
+            Bound.Remove(ppvResult);
+            Bound.Add(ppvResult, this);
         }
     }
 
@@ -130,9 +144,12 @@ namespace DirectShowLib
         // The card's tuner or crossbar, for the card's filter in this builder's graph.
         public int FindInterface(object pCategory, object pType, IBaseFilter pf, Guid riid, out object ppint)
         {
+            Moniker moniker;
             ppint = null;
             if (graph == null || !graph.Filters.Contains(pf))
                 return E_FAIL;
+            if (!Moniker.Bound.TryGetValue(pf, out moniker) || !moniker.Card)
+                return E_NOINTERFACE;
             if (riid == typeof(IAMTVTuner).GUID)
                 ppint = CardTuner;
             else if (riid == typeof(IAMCrossbar).GUID)
