@@ -1,7 +1,8 @@
 // Stand-in for DirectShow (Windows COM, through DirectShowLib), one analog TV capture card with a tuner
-// and a crossbar, and a webcam enumerated after it, with neither: only the members that AVControl calls. Each device's filter is a real COM object
-// (CaptureFilter.c); the graphs, the tuner and the crossbar are managed objects. The card keeps its
-// routing for the life of the process, as a device does, and writes each Route to standard output.
+// and a crossbar, and a webcam enumerated after it, with neither: only the members that AVControl calls.
+// Each device's filter is a real COM object (CaptureFilter.c); the graphs, the tuner and the crossbar are
+// managed objects. The card keeps its routing for the life of the process, as a device does, and writes
+// each Route to standard output.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -105,7 +106,7 @@ namespace DirectShowLib
             Card = card;
         }
 
-        // Hands back a new filter of the card, answering riidResult.
+        // Hands back a new filter of this moniker's device, answering riidResult.
         public void BindToObject(object pbc, object pmkToLeft, ref Guid riidResult, out object ppvResult)
         {
             IntPtr filter = CreateFilter(ref riidResult);
