@@ -331,7 +331,7 @@ namespace AVControl
         {
             get
             {
-                ArrayListDataSet options = (_Devices.ChosenIndex <= 1) ? outputOptions : inputOptions;
+                ArrayListDataSet options = (_Devices.ChosenIndex <= (int)devices.SPDIFOut) ? outputOptions : inputOptions;
 
                 try
                 {
@@ -537,7 +537,7 @@ namespace AVControl
             {
                 int deviceSelection = deviceIndex[_Devices.ChosenIndex] + delta;
 
-                int indexLimit = (_Devices.ChosenIndex <= 1) ? outputOptions.Count - 1 : inputOptions.Count - 1;
+                int indexLimit = (_Devices.ChosenIndex <= (int)devices.SPDIFOut) ? outputOptions.Count - 1 : inputOptions.Count - 1;
             
                 if (deviceSelection < 0)
                 {
@@ -924,31 +924,31 @@ namespace AVControl
             {
                 bool dialog = false;
 
-                string rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SpeakerDevice", DeviceDefaultString[0]);
+                string rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SpeakerDevice", DeviceDefaultString[(int)devices.Speakers]);
                 if (rval != (string)outputOptions[deviceIndex[(int)devices.Speakers]])
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "SpeakerDevice", (string)outputOptions[deviceIndex[(int)devices.Speakers]]);
                     dialog = true;
                 }
-                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFOutDevice", DeviceDefaultString[1]);
+                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFOutDevice", DeviceDefaultString[(int)devices.SPDIFOut]);
                 if (rval != (string)outputOptions[deviceIndex[(int)devices.SPDIFOut]])
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFOutDevice", (string)outputOptions[deviceIndex[(int)devices.SPDIFOut]]);
                     dialog = true;
                 }
-                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "LineInDevice", DeviceDefaultString[2]);
+                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "LineInDevice", DeviceDefaultString[(int)devices.LineIn]);
                 if (rval != (string)inputOptions[deviceIndex[(int)devices.LineIn]])
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "LineInDevice", (string)inputOptions[deviceIndex[(int)devices.LineIn]]);
                     dialog = true;
                 }
-                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "MicDevice", DeviceDefaultString[3]);
+                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "MicDevice", DeviceDefaultString[(int)devices.MicIn]);
                 if (rval != (string)inputOptions[deviceIndex[(int)devices.MicIn]])
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "MicDevice", (string)inputOptions[deviceIndex[(int)devices.MicIn]]);
                     dialog = true;
                 }
-                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFInDevice", DeviceDefaultString[4]);
+                rval = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFInDevice", DeviceDefaultString[(int)devices.SPDIFIn]);
                 if (rval != (string)inputOptions[deviceIndex[(int)devices.SPDIFIn]])
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "SPDIFInDevice", (string)inputOptions[deviceIndex[(int)devices.SPDIFIn]]);
@@ -1081,21 +1081,21 @@ namespace AVControl
             {
                 unmutedLine[lineNumber] = !unmutedLine[lineNumber];
 
-                if (lineNumber == 0)
+                if (lineNumber == (int)inputLines.LineIn)
                 {
-                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "LineInOn", (unmutedLine[0] == true)?1:0);
+                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "LineInOn", (unmutedLine[(int)inputLines.LineIn] == true)?1:0);
                 }
-                else if (lineNumber == 1)
+                else if (lineNumber == (int)inputLines.Mic)
                 {
-                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "MicOn", (unmutedLine[1] == true)?1:0);
+                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "MicOn", (unmutedLine[(int)inputLines.Mic] == true)?1:0);
                 }
-                else if (lineNumber == 2)
+                else if (lineNumber == (int)inputLines.SPDIF)
                 {
-                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "SPDIFOn", (unmutedLine[2] == true)?1:0);
+                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "SPDIFOn", (unmutedLine[(int)inputLines.SPDIF] == true)?1:0);
                 }
-                else if (lineNumber == 3)
+                else if (lineNumber == (int)inputLines.CD)
                 {
-                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "CDInOn", (unmutedLine[3] == true)?1:0);
+                    RegFuncs.SetRegDWORD(@"SOFTWARE\LANLETRA\AVControl", "CDInOn", (unmutedLine[(int)inputLines.CD] == true)?1:0);
                 }
                 
                 return unmutedLine[lineNumber];
