@@ -1198,27 +1198,27 @@ namespace AVControl
 
         public bool IsCablePrimary()
         {
-            if (sourceAssignmentString[0] == "PRIMARY") return true;
+            if (sourceAssignmentString[(int)VideoSources.Cable] == "PRIMARY") return true;
             return false;
         }
         public bool IsSVid1Primary()
         {
-            if (sourceAssignmentString[1] == "PRIMARY") return true;
+            if (sourceAssignmentString[(int)VideoSources.SVideo1] == "PRIMARY") return true;
             return false;
         }
         public bool IsSVid2Primary()
         {
-            if (sourceAssignmentString[2] == "PRIMARY") return true;
+            if (sourceAssignmentString[(int)VideoSources.SVideo2] == "PRIMARY") return true;
             return false;
         }
         public bool IsComp1Primary()
         {
-            if (sourceAssignmentString[3] == "PRIMARY") return true;
+            if (sourceAssignmentString[(int)VideoSources.Composite1] == "PRIMARY") return true;
             return false;
         }
         public bool IsComp2Primary()
         {
-            if (sourceAssignmentString[4] == "PRIMARY") return true;
+            if (sourceAssignmentString[(int)VideoSources.Composite2] == "PRIMARY") return true;
             return false;
         }
         public bool IsNotPrimary(int index)
@@ -1234,53 +1234,53 @@ namespace AVControl
 
         public string cableChannel
         {
-            get { return sourceAssignmentString[0]; }
-            set { sourceAssignmentString[0] = value; }
+            get { return sourceAssignmentString[(int)VideoSources.Cable]; }
+            set { sourceAssignmentString[(int)VideoSources.Cable] = value; }
         }
         public string svideo1Channel
         {
-            get { return sourceAssignmentString[1]; }
-            set { sourceAssignmentString[1] = value; }
+            get { return sourceAssignmentString[(int)VideoSources.SVideo1]; }
+            set { sourceAssignmentString[(int)VideoSources.SVideo1] = value; }
         }
         public string svideo2Channel
         {
-            get { return sourceAssignmentString[2]; }
-            set { sourceAssignmentString[2] = value; }
+            get { return sourceAssignmentString[(int)VideoSources.SVideo2]; }
+            set { sourceAssignmentString[(int)VideoSources.SVideo2] = value; }
         }
         public string comp1Channel
         {
-            get { return sourceAssignmentString[3]; }
-            set { sourceAssignmentString[3] = value; }
+            get { return sourceAssignmentString[(int)VideoSources.Composite1]; }
+            set { sourceAssignmentString[(int)VideoSources.Composite1] = value; }
         }
         public string comp2Channel
         {
-            get { return sourceAssignmentString[4]; }
-            set { sourceAssignmentString[4] = value; }
+            get { return sourceAssignmentString[(int)VideoSources.Composite2]; }
+            set { sourceAssignmentString[(int)VideoSources.Composite2] = value; }
         }
         public string cableChannelAssign
         {
-            get { return channelAssignmentString[0]; }
-            set { channelAssignmentString[0] = value; }
+            get { return channelAssignmentString[(int)VideoSources.Cable]; }
+            set { channelAssignmentString[(int)VideoSources.Cable] = value; }
         }
         public string svideo1ChannelAssign
         {
-            get { return channelAssignmentString[1]; }
-            set { channelAssignmentString[1] = value; }
+            get { return channelAssignmentString[(int)VideoSources.SVideo1]; }
+            set { channelAssignmentString[(int)VideoSources.SVideo1] = value; }
         }
         public string svideo2ChannelAssign
         {
-            get { return channelAssignmentString[2]; }
-            set { channelAssignmentString[2] = value; }
+            get { return channelAssignmentString[(int)VideoSources.SVideo2]; }
+            set { channelAssignmentString[(int)VideoSources.SVideo2] = value; }
         }
         public string comp1ChannelAssign
         {
-            get { return channelAssignmentString[3]; }
-            set { channelAssignmentString[3] = value; }
+            get { return channelAssignmentString[(int)VideoSources.Composite1]; }
+            set { channelAssignmentString[(int)VideoSources.Composite1] = value; }
         }
         public string comp2ChannelAssign
         {
-            get { return channelAssignmentString[4]; }
-            set { channelAssignmentString[4] = value; }
+            get { return channelAssignmentString[(int)VideoSources.Composite2]; }
+            set { channelAssignmentString[(int)VideoSources.Composite2] = value; }
         }
 
 
@@ -1306,27 +1306,27 @@ namespace AVControl
                 if (ca)
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "Cable", chStr);
-                    sourceAssignmentString[0] = chStr;
+                    sourceAssignmentString[(int)VideoSources.Cable] = chStr;
                 }
                 else if (c1)
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite1", chStr);
-                    sourceAssignmentString[3] = chStr;
+                    sourceAssignmentString[(int)VideoSources.Composite1] = chStr;
                 }
                 else if (c2)
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite2", chStr);
-                    sourceAssignmentString[4] = chStr;
+                    sourceAssignmentString[(int)VideoSources.Composite2] = chStr;
                 }
                 else if (s1)
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video1", chStr);
-                    sourceAssignmentString[1] = chStr;
+                    sourceAssignmentString[(int)VideoSources.SVideo1] = chStr;
                 }
                 else if (s2)
                 {
                     RegFuncs.SetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video2", chStr);
-                    sourceAssignmentString[2] = chStr;
+                    sourceAssignmentString[(int)VideoSources.SVideo2] = chStr;
                 }
 
             }
@@ -1400,11 +1400,11 @@ namespace AVControl
             InitCrossbar();
 
             // setup defaults
-            channelAssignmentString[0] = "Enter a channel assignment for CABLE input:";
-            channelAssignmentString[3] = "Enter a channel assignment for COMPOSITE 1 input:";
-            channelAssignmentString[4] = "Enter a channel assignment for COMPOSITE 2 input:";
-            channelAssignmentString[1] = "Enter a channel assignment for S-VIDEO 1 input:";
-            channelAssignmentString[2] = "Enter a channel assignment for S-VIDEO 2 input:";
+            channelAssignmentString[(int)VideoSources.Cable] = "Enter a channel assignment for CABLE input:";
+            channelAssignmentString[(int)VideoSources.Composite1] = "Enter a channel assignment for COMPOSITE 1 input:";
+            channelAssignmentString[(int)VideoSources.Composite2] = "Enter a channel assignment for COMPOSITE 2 input:";
+            channelAssignmentString[(int)VideoSources.SVideo1] = "Enter a channel assignment for S-VIDEO 1 input:";
+            channelAssignmentString[(int)VideoSources.SVideo2] = "Enter a channel assignment for S-VIDEO 2 input:";
 
 
             string keyname = GetTunerKey();
@@ -1416,10 +1416,10 @@ namespace AVControl
                     int numChannel = RegFuncs.GetRegDWORD(keyname + @"\UserSettings\TuneRequest", "Channel");
                     if (numChannel != -1)
                     {
-                        if (numChannel == 0) { sourceType = "S-Video1"; primaryIndex = 1; }
-                        else if (numChannel == 1) { sourceType = "Composite1"; primaryIndex = 3; }
-                        else if (numChannel == 2) { sourceType = "S-Video2"; primaryIndex = 2; }
-                        else if (numChannel == 3) { sourceType = "Composite2"; primaryIndex = 4; }
+                        if (numChannel == 0) { sourceType = "S-Video1"; primaryIndex = (int)VideoSources.SVideo1; }
+                        else if (numChannel == 1) { sourceType = "Composite1"; primaryIndex = (int)VideoSources.Composite1; }
+                        else if (numChannel == 2) { sourceType = "S-Video2"; primaryIndex = (int)VideoSources.SVideo2; }
+                        else if (numChannel == 3) { sourceType = "Composite2"; primaryIndex = (int)VideoSources.Composite2; }
                         else return;
                     }
                 }
@@ -1435,11 +1435,11 @@ namespace AVControl
 
         public void GetVideoSourceStrings()
         {
-            sourceAssignmentString[0] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Cable", "NONE");
-            sourceAssignmentString[1] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video1", "NONE");
-            sourceAssignmentString[2] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video2", "NONE");
-            sourceAssignmentString[3] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite1", "NONE");
-            sourceAssignmentString[4] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite2", "NONE");
+            sourceAssignmentString[(int)VideoSources.Cable] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Cable", "NONE");
+            sourceAssignmentString[(int)VideoSources.SVideo1] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video1", "NONE");
+            sourceAssignmentString[(int)VideoSources.SVideo2] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "S-Video2", "NONE");
+            sourceAssignmentString[(int)VideoSources.Composite1] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite1", "NONE");
+            sourceAssignmentString[(int)VideoSources.Composite2] = RegFuncs.GetRegString(@"SOFTWARE\LANLETRA\AVControl", "Composite2", "NONE");
         }
 
         // Find the Tuner keyname needed to access the TV Source in MC
